@@ -8,7 +8,6 @@ using Fensanix.Sbo.Logex.Data.BusinessObjects;
 using Fensanix.Sbo.Logex.Data.Providers;
 using System;
 using System.Data.Common;
-using System.Data.SqlClient;
 using System.Transactions;
 
 namespace AddUserFieldsAndUserQueries

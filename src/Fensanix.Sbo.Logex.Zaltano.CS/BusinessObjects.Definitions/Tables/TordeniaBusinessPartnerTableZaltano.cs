@@ -1,5 +1,4 @@
 using Fensanix.Foundation.Data.Sbo.BusinessObjects.Definitions;
-using Fensanix.Sbo.Logex.Data.BusinessObjects.Definitions.Tables;
 
 namespace Fensanix.Sbo.Logex.Zaltano.BusinessObjects.Definitions.Tables
 {
