@@ -33,5 +33,15 @@ namespace Fensanix.Sbo.Logex.Tests
             // no key: no WHERE
             Assert.Equal(Select + OrderBy, SboCommands.GetQueryGetLinkPickListMove(null, null, null, null, false, culture));
         }
+
+        [Fact]
+        public void GetQueryInsertMoveLineNewQuantity_NewLineStartsAtVersionOne()
+        {
+            string sql = SboCommands.GetQueryInsertMoveLineNewQuantity(3, 4, 5, 7.5, CultureInfo.GetCultureInfo("en-US"));
+
+            // the quantity fills OpenQty and Quantity, the version of the new line is 1
+            Assert.Contains(", 7.5, 7.5, ", sql);
+            Assert.Contains("\"DestLogUnitIdentKey\", 1, \"TORDENIA_MVLI\".\"IsLogisticCarrier\"", sql);
+        }
     }
 }

@@ -201,6 +201,11 @@ namespace Fensanix.Sbo.Logex.Data.Providers
                                     #region Move
                                     KeyValuePair<int, int> linkPickMove;
                                     linkPickMove = linkPickListToPickTask[item];
+                                    if (linkPickMove.Key == 0)
+                                    {
+                                        // no move line is linked to the pick list line
+                                        continue;
+                                    }
                                     int lineNum = 0;
                                     sql = Fensanix.Sbo.Logex.Zaltano.SboCommands.GetQueryGetMaxLineNum("TORDENIA_MVLI", linkPickMove.Key, SboConnection.DbCultureInfo);
                                     using (ISboRecordset rec = Fensanix.Foundation.Data.Sbo.Utilities.SboRecordsetHelper.RunQuery(s_log, sql, SboConnection))

@@ -233,7 +233,7 @@ namespace Fensanix.Sbo.Logex.Zaltano
             sb.Append(", ");
             sb.AddTableColumnName("TORDENIA_MVLI", "DestLogUnitIdentKey");
             sb.Append(", ");
-            sb.Append(SqlCommandHelper.FormatAndEscapeColumnValue(quantity, cultureDatabase));
+            sb.Append(SqlCommandHelper.FormatAndEscapeColumnValue(1, cultureDatabase));
             sb.Append(", ");
             sb.AddTableColumnName("TORDENIA_MVLI", "IsLogisticCarrier");
             sb.Append(", ");

@@ -177,7 +177,7 @@ namespace Fensanix.Sbo.Logex.Zaltano.Generators.PurchaseDeliveryGenerators
 
                             dldl1.ItemCode = lugr.ItemCode;
                             dldl1.Quantity = lugr.Quantity;
-                            dldl1.StorageLocationCode = storageLocationCode;
+                            dldl1.StorageLocationCode = (String.IsNullOrEmpty(lugr.OverrideLocationCode) ? storageLocationCode : lugr.OverrideLocationCode);
                             dldl1.LogisticUnitIdentKey = logisticUnitId;
                             dldl1.SSCC = logisticUnitSSCC;
                             dldl1.IsLogisticCarrier = lugr.IsLogisticCarrierForLogisticUnit;
@@ -250,7 +250,7 @@ namespace Fensanix.Sbo.Logex.Zaltano.Generators.PurchaseDeliveryGenerators
 
                 foreach (LogisticUnitGoodsReceipt logisticUnit in logisticUnits)
                 {
-                    if(sscc_LURelation.ContainsKey(logisticUnit.SSCC))
+                    if(!String.IsNullOrEmpty(logisticUnit.SSCC) && sscc_LURelation.ContainsKey(logisticUnit.SSCC))
                     {
                         logisticUnit.LogisticUnitId = sscc_LURelation[logisticUnit.SSCC];
                     }
@@ -358,7 +358,7 @@ namespace Fensanix.Sbo.Logex.Zaltano.Generators.PurchaseDeliveryGenerators
                                 throw new FensanixException(FensanixErrors.SerialNumberAlreadyInStock(s_log, null, availabilityErrors));
                             }
                             //the count of serials must be the same with the quantity
-                            if (lugr.Quantity < serialNumbers.Count)
+                            if (lugr.Quantity != serialNumbers.Count)
                             {
                                 throw new FensanixException(FensanixErrors.SerialNumberQuantityDoesNotMatch(s_log, lugr.ItemCode, lugr.Quantity, serialNumbers.Count, availabilityErrors));
                             }
