@@ -53,11 +53,11 @@ namespace AddUserFieldsAndUserQueries
                 workflowUDT = workflowProvider.GetWorkflowByTypeName(workflowType);
                 TordeniaWorkflowWwfProvider workflowDLLProvider = new TordeniaWorkflowWwfProvider(dbConn);
 
-                TordeniaWorkflowWwf rtbProducer = workflowUDT != null ? workflowProvider.GetSpecializedWorkflow(workflowUDT.InternalKey) as TordeniaWorkflowWwf : null;
+                TordeniaWorkflowWwf workflowWwf = workflowUDT != null ? workflowProvider.GetSpecializedWorkflow(workflowUDT.InternalKey) as TordeniaWorkflowWwf : null;
                 bool insertRequired;
-                if (rtbProducer == null)
+                if (workflowWwf == null)
                 {
-                    rtbProducer = workflowDLLProvider.GetNewBO();
+                    workflowWwf = workflowDLLProvider.GetNewBO();
                     insertRequired = true;
                 }
                 else
@@ -65,17 +65,17 @@ namespace AddUserFieldsAndUserQueries
                     insertRequired = false;
                 }
 
-                rtbProducer.Name = name;
-                rtbProducer.TypeName = workflowType;
-                rtbProducer.ExecutionType = executionType;
+                workflowWwf.Name = name;
+                workflowWwf.TypeName = workflowType;
+                workflowWwf.ExecutionType = executionType;
 
                 if (insertRequired)
                 {
-                    workflowDLLProvider.AddBO(rtbProducer);
+                    workflowDLLProvider.AddBO(workflowWwf);
                 }
                 else
                 {
-                    workflowDLLProvider.UpdateBO(rtbProducer, false);
+                    workflowDLLProvider.UpdateBO(workflowWwf, false);
                 }
             }
             finally
@@ -90,17 +90,17 @@ namespace AddUserFieldsAndUserQueries
 
         private static void AddUpdateExtension(string code, string name, Type type, string extensionTypeCode, SboConnection dbConn)
         {
-            TordeniaExtensionProvider extProducer = new TordeniaExtensionProvider(dbConn);
+            TordeniaExtensionProvider extensionProvider = new TordeniaExtensionProvider(dbConn);
             TordeniaExtension boExt = null;
 
             try
             {
                 bool insert = false;
-                boExt = extProducer.GetBO(code);
+                boExt = extensionProvider.GetBO(code);
                 if (boExt == null)
                 {
                     insert = true;
-                    boExt = extProducer.GetNewBO();
+                    boExt = extensionProvider.GetNewBO();
                     boExt.Code = code;
                 }
 
@@ -110,11 +110,11 @@ namespace AddUserFieldsAndUserQueries
 
                 if (insert)
                 {
-                    extProducer.AddBO(boExt);
+                    extensionProvider.AddBO(boExt);
                 }
                 else
                 {
-                    extProducer.UpdateBO(boExt, false);
+                    extensionProvider.UpdateBO(boExt, false);
                 }
             }
             finally
