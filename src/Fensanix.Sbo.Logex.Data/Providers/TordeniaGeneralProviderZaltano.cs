@@ -101,16 +101,16 @@ namespace Fensanix.Sbo.Logex.Data.Providers
                                         throw new FensanixException(FensanixErrors.SerialNumberNotValidForPickList(s_log, packingItemInfo.PickListDocEntry, "LIST", packingItemInfo.ItemCode, serialNumberErrors));
                                     }
 
-                                    foreach (var serignroKey in itemSerNums.Keys)
+                                    foreach (var serialNumber in itemSerNums.Keys)
                                     {
-                                        using (var prcSerialNumberLink = slProvider.GetNewBO())
+                                        using (var serialNumberLink = slProvider.GetNewBO())
                                         {
-                                            prcSerialNumberLink.BaseEntry = packingItemInfo.PickListDocEntry;
-                                            prcSerialNumberLink.BaseLine = packingItemInfo.PickListLineNum;
-                                            prcSerialNumberLink.BaseType = "TORDENIA_PLHE";
-                                            prcSerialNumberLink.SerialKey = itemSerNums[serignroKey].TordeniaInternalKey;
+                                            serialNumberLink.BaseEntry = packingItemInfo.PickListDocEntry;
+                                            serialNumberLink.BaseLine = packingItemInfo.PickListLineNum;
+                                            serialNumberLink.BaseType = "TORDENIA_PLHE";
+                                            serialNumberLink.SerialKey = itemSerNums[serialNumber].TordeniaInternalKey;
 
-                                            slProvider.AddBO(prcSerialNumberLink);
+                                            slProvider.AddBO(serialNumberLink);
                                         }
                                     }
 
@@ -148,41 +148,41 @@ namespace Fensanix.Sbo.Logex.Data.Providers
                                 DocumentInfoHelper.AddDocumentLineInfoToBO<TordeniaProductionReceipt, TordeniaProductionReceiptLine>(info, prcBO, productionReceiptProvider).TransactionType = SAPbobsCOM.BoTransactionTypeEnum.botrntComplete;
 
 
-                                var lcLineFound = GetPickListLine(pickList, packingItemInfo.ItemCode);
+                                var pickListLine = GetPickListLine(pickList, packingItemInfo.ItemCode);
 
-                                var lcLine = pickListProvider.GetNewAddedLine(pickList);
-                                lcLine.ItemCode = packingItemInfo.ItemCode;
-                                lcLine.ItemDescription = packingItemInfo.ItemDescription;
-                                lcLine.BaseType = lcLineFound.BaseType;
-                                lcLine.BaseEntry = lcLineFound.BaseEntry;
-                                lcLine.BaseLine = lcLineFound.BaseLine;
-                                lcLine.ItemTransactionalInfoKey = packingItemInfo.ItemTransactionalInfoKey;
-                                lcLine.LogisticUnitIdentKey = luid;
-                                lcLine.QualityStatusCode = packingItemInfo.QualityStatusCode;
-                                lcLine.Quantity = packingItemInfo.Quantity;
-                                lcLine.QuantityPerUom = packingItemInfo.QuantityPerUom;
-                                lcLine.Uom = packingItemInfo.Uom;
-                                lcLine.Uom2 = packingItemInfo.Uom2;
-                                lcLine.StorageLocationCode = destinationLocationCode;
+                                var newPickListLine = pickListProvider.GetNewAddedLine(pickList);
+                                newPickListLine.ItemCode = packingItemInfo.ItemCode;
+                                newPickListLine.ItemDescription = packingItemInfo.ItemDescription;
+                                newPickListLine.BaseType = pickListLine.BaseType;
+                                newPickListLine.BaseEntry = pickListLine.BaseEntry;
+                                newPickListLine.BaseLine = pickListLine.BaseLine;
+                                newPickListLine.ItemTransactionalInfoKey = packingItemInfo.ItemTransactionalInfoKey;
+                                newPickListLine.LogisticUnitIdentKey = luid;
+                                newPickListLine.QualityStatusCode = packingItemInfo.QualityStatusCode;
+                                newPickListLine.Quantity = packingItemInfo.Quantity;
+                                newPickListLine.QuantityPerUom = packingItemInfo.QuantityPerUom;
+                                newPickListLine.Uom = packingItemInfo.Uom;
+                                newPickListLine.Uom2 = packingItemInfo.Uom2;
+                                newPickListLine.StorageLocationCode = destinationLocationCode;
 
-                                lcLine.PickListLineStatus = Fensanix.Sbo.Logex.Data.BusinessObjects.TordeniaPickListStatus.Closed;
-                                lcLine.InventoryLockingLevel = Fensanix.Sbo.Logex.Data.BusinessObjects.TordeniaInventoryLockingLevel.LogisticUnit;
-                                lcLine.QuantityPacked = packingItemInfo.Quantity;
-                                lcLine.QuantityPicked = packingItemInfo.Quantity;
-                                lcLine.QuantityPickedUom2 = packingItemInfo.QuantityUom2;
-                                lcLine.QuantityPackedUom2 = packingItemInfo.QuantityUom2;
+                                newPickListLine.PickListLineStatus = Fensanix.Sbo.Logex.Data.BusinessObjects.TordeniaPickListStatus.Closed;
+                                newPickListLine.InventoryLockingLevel = Fensanix.Sbo.Logex.Data.BusinessObjects.TordeniaInventoryLockingLevel.LogisticUnit;
+                                newPickListLine.QuantityPacked = packingItemInfo.Quantity;
+                                newPickListLine.QuantityPicked = packingItemInfo.Quantity;
+                                newPickListLine.QuantityPickedUom2 = packingItemInfo.QuantityUom2;
+                                newPickListLine.QuantityPackedUom2 = packingItemInfo.QuantityUom2;
 
-                                KeyValuePair<int, int> for_link = new KeyValuePair<int, int>();
+                                KeyValuePair<int, int> linkPickMove = new KeyValuePair<int, int>();
                                 if (dsLinks != null && dsLinks.Tables.Count > 0)
                                 {
-                                    var rows = dsLinks.Tables[0].Select(string.Format("{0} = {1}", "PickListLineNum", lcLineFound.LineNum));
+                                    var rows = dsLinks.Tables[0].Select(string.Format("{0} = {1}", "PickListLineNum", pickListLine.LineNum));
                                     if (rows.Length > 0)
                                     {
-                                        for_link = new KeyValuePair<int, int>(Convert.ToInt32(rows[0]["MoveDocEntry"]), Convert.ToInt32(rows[0]["MoveLineNum"]));
+                                        linkPickMove = new KeyValuePair<int, int>(Convert.ToInt32(rows[0]["MoveDocEntry"]), Convert.ToInt32(rows[0]["MoveLineNum"]));
                                     }
                                 }
 
-                                linkPickListToPickTask.Add(lcLine, for_link);
+                                linkPickListToPickTask.Add(newPickListLine, linkPickMove);
                             }
 
                             productionReceiptProvider.AddBO(prcBO);
